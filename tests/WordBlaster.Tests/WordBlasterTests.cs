@@ -1,11 +1,27 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Ixderen.WordBlaster.Tests
 {
     public class WordBlasterTests
     {
+        private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
+        // Runs the built exe with Mono, checks its exit code and returns its result file.
+        private static string RunExe(string folder, string argument, string resultFile, int exitCode)
+        {
+            var start = new ProcessStartInfo("mono", "WordBlaster.exe " + argument) { WorkingDirectory = folder, UseShellExecute = false };
+            using (Process process = Process.Start(start))
+            {
+                process.WaitForExit();
+                Assert.Equal(exitCode, process.ExitCode);
+            }
+            return File.ReadAllText(Path.Combine(folder, resultFile));
+        }
+
         [Fact]
         public void SavedProgressLoadsBack()
         {
@@ -27,6 +43,25 @@ namespace Ixderen.WordBlaster.Tests
             Directory.CreateDirectory(Path.Combine(folder, "save"));
             File.WriteAllText(Path.Combine(folder, "save", "progress.json"), "[1, 2");
             Assert.True(ProgressStore.Load(folder).speech_enabled);
+        }
+
+        [Theory]
+        [InlineData("--self-test", "self-test-result.json", "\"passed\":true,\"word_count\":1000")]
+        public void SelfTestSwitchPasses(string argument, string resultFile, string expected)
+        {
+            Assert.Contains(expected, RunExe(BaseDirectory, argument, resultFile, 0));
+        }
+
+        [Fact]
+        public void SelfTestFailsWithoutAFullyVerifiedBank()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), bank = Path.Combine("data", "gaokao_core_1000.json");
+            Directory.CreateDirectory(Path.Combine(folder, "data"));
+            File.Copy(Path.Combine(BaseDirectory, "WordBlaster.exe"), Path.Combine(folder, "WordBlaster.exe"));
+            Assert.Contains("FileNotFoundException", RunExe(folder, "--self-test", "self-test-result.json", 1));
+            string json = new Regex("dual_verified").Replace(File.ReadAllText(Path.Combine(BaseDirectory, bank)), "unverified", 1);
+            File.WriteAllText(Path.Combine(folder, bank), json);
+            Assert.Contains("\"passed\":false", RunExe(folder, "--self-test", "self-test-result.json", 1));
         }
     }
 }
