@@ -47,6 +47,7 @@ namespace Ixderen.WordBlaster.Tests
 
         [Theory]
         [InlineData("--self-test", "self-test-result.json", "\"passed\":true,\"word_count\":1000")]
+        [InlineData("--interaction-self-test", "interaction-test-result.json", "\"passed\":true")]
         public void SelfTestSwitchPasses(string argument, string resultFile, string expected)
         {
             Assert.Contains(expected, RunExe(BaseDirectory, argument, resultFile, 0));
@@ -62,6 +63,34 @@ namespace Ixderen.WordBlaster.Tests
             string json = new Regex("dual_verified").Replace(File.ReadAllText(Path.Combine(BaseDirectory, bank)), "unverified", 1);
             File.WriteAllText(Path.Combine(folder, bank), json);
             Assert.Contains("\"passed\":false", RunExe(folder, "--self-test", "self-test-result.json", 1));
+        }
+
+        [Fact]
+        public void PreviewPutsUpABankWordWithOneRightDrone()
+        {
+            using (var form = new BlasterForm())
+            {
+                form.StartGameplayPreview();
+                Assert.Contains(WordBankLoader.Load(BaseDirectory).words, entry => entry.word == form.current.word);
+                Assert.Equal(4, form.drones.Count);
+                Assert.Equal(form.current.meaning, Assert.Single(form.drones, drone => drone.IsCorrect).Text);
+            }
+        }
+
+        [Fact]
+        public void WrongHitsUntilTheShieldIsGoneEndTheRound()
+        {
+            using (var form = new BlasterForm())
+            {
+                form.StartGameplayPreview();
+                // A question has three wrong drones; a right hit brings three more.
+                for (int hits = 0; hits < 10 && form.playing; hits++)
+                {
+                    form.Hit(form.drones.Find(drone => !drone.IsCorrect && !drone.Disabled) ?? form.drones.Find(drone => drone.IsCorrect));
+                }
+                Assert.Equal(0, form.shield);
+                Assert.False(form.playing);
+            }
         }
     }
 }
