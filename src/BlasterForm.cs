@@ -9,6 +9,7 @@ namespace Ixderen.WordBlaster
     internal sealed class BlasterForm : Form
     {
         internal const int ShieldPenalty = 25;
+        private const float ShipY = 580;
 
         private static readonly StringFormat Centered = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
 
@@ -145,7 +146,7 @@ namespace Ixderen.WordBlaster
         private void Fire(PointF target)
         {
             if (!playing) return;
-            var start = new PointF(shipX, 580);
+            var start = new PointF(shipX, ShipY);
             float dx = target.X - start.X, dy = target.Y - start.Y;
             float length = Math.Max(1, (float)Math.Sqrt(dx * dx + dy * dy));
             lasers.Add(new Laser { Position = start, Velocity = new PointF(dx / length * 16, dy / length * 16), Life = 60 });
@@ -243,7 +244,7 @@ namespace Ixderen.WordBlaster
             {
                 g.FillEllipse(Brushes.Lime, laser.Position.X - 3, laser.Position.Y - 3, 6, 6);
             }
-            g.FillPolygon(Brushes.Cyan, new[] { new PointF(shipX, 580), new PointF(shipX - 20, 620), new PointF(shipX + 20, 620) });
+            g.FillPolygon(Brushes.Cyan, new[] { new PointF(shipX, ShipY), new PointF(shipX - 20, ShipY + 40), new PointF(shipX + 20, ShipY + 40) });
         }
 
         private void DrawLine(Graphics g, string text, Font font, Brush brush, float centerY)
