@@ -245,11 +245,12 @@ namespace Ixderen.WordBlaster
                 PlayerProgress progress = serializer.Deserialize<PlayerProgress>(json);
                 if (progress == null) progress = new PlayerProgress();
                 // Deserialization builds its own dictionary, which compares keys with case, unlike
-                // the constructor's. A save with no "words" field leaves this null and gets a
-                // case-insensitive one here.
-                if (progress.words == null)
-                    progress.words = new System.Collections.Generic.Dictionary<string, WordProgress>(
-                        System.StringComparer.OrdinalIgnoreCase);
+                // the constructor's, so the words are copied into a case-insensitive one.
+                var saved = progress.words;
+                progress.words = new System.Collections.Generic.Dictionary<string, WordProgress>(
+                    System.StringComparer.OrdinalIgnoreCase);
+                if (saved != null)
+                    foreach (var pair in saved) progress.words[pair.Key] = pair.Value;
                 return progress;
             }
             catch

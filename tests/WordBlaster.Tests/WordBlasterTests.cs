@@ -32,7 +32,7 @@ namespace Ixderen.WordBlaster.Tests
             PlayerProgress loaded = ProgressStore.Load(folder);
             Assert.Equal(120, loaded.total_score);
             Assert.False(loaded.speech_enabled);
-            Assert.Equal(2, loaded.words["apple"].wrong);
+            Assert.Equal(2, loaded.words["Apple"].wrong);
         }
 
         [Fact]
